@@ -1,9 +1,6 @@
 using System;
 using System.Xml.Schema;
 using System.Runtime.InteropServices;
-using File = welratix.shared.win32.File;
-using ReturnMessage = welratix.shared.win32.ReturnMessage;
-using ComInterface = welratix.shared.ComInterface;
 using welratix.task;
 
 namespace welratix.scheduler.device
