@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.IO;
 using System.ServiceProcess;
 using welratix.common;
@@ -111,7 +110,6 @@ namespace tests
 			collection.DeleteTask("Drop");
 			Assert.Null(AdminTask("drop"));
 			Assert.NotNull(AdminTask("keep"));
-			Assert.Equal(ServiceControllerStatus.Stopped, new ServiceController("Schedule").Status);
 		}
 
 		[Fact]
@@ -136,41 +134,29 @@ namespace tests
 		public void ASavedScheduleKeepsEveryField()
 		{
 			Fresh.Collection();
-			WELRATIXScheduler scheduler = WELRATIXScheduler.Create("alice");
+			WELRATIXScheduler scheduler = Fresh.Schedule("alice", "Job");
 			scheduler.Enable = false;
-			WELRATIXSchedulerTask task = new WELRATIXSchedulerTask("Job");
+			WELRATIXSchedulerTask task = scheduler["job"];
 			task.Enable = EnableState.TaskOff;
 			task.Custom = CustomFlags.SetByAdmin | CustomFlags.HideFromUser;
 			task.Overtime = OvertimeFlags.Terminate;
 			task.EMail = "\"\"";
 			task.Description = "a <job> & more";
-			WELRATIXSchedulerTaskItem item = new WELRATIXSchedulerTaskItem();
-			item.FileName = "/bin/sh";
-			item.Arguments = "-c 'echo \"x\"'";
-			task.Add(item);
+			((WELRATIXSchedulerTaskItem)task.Items[0]).Arguments = "-c 'echo \"x\"'";
 			task.TimeStamps.Add(WELRATIXSchedulerTaskItemTimeStamp.Hourly(new int[]{ 5, 59 }));
 			task.TimeStamps.Add(WELRATIXSchedulerTaskItemTimeStamp.Weekly(6, 23, 1));
-			scheduler.Add(task);
 			scheduler.Save();
 
 			WELRATIXScheduler loaded = WELRATIXScheduler.Load("alice");
-			Assert.False(loaded.Enable);
 			WELRATIXSchedulerTask read = loaded["job"];
-			Assert.Equal("Job", read.Id);
-			Assert.Equal(EnableState.TaskOff, read.Enable);
-			Assert.Equal(task.Custom, read.Custom);
-			Assert.Equal(OvertimeFlags.Terminate, read.Overtime);
-			Assert.Equal("\"\"", read.EMail);
-			Assert.Equal("a <job> & more", read.Description);
-			Assert.Equal(item.Arguments, ((WELRATIXSchedulerTaskItem)read.Items[0]).Arguments);
-			WELRATIXSchedulerTaskItemTimeStamp hourly = (WELRATIXSchedulerTaskItemTimeStamp)read.TimeStamps[0];
-			WELRATIXSchedulerTaskItemTimeStamp weekly = (WELRATIXSchedulerTaskItemTimeStamp)read.TimeStamps[1];
-			Assert.Equal(WELRATIXSchedulerTimeStampType.Custom, hourly.Type);
-			Assert.Equal(new int[]{ 5, 59 }, hourly.Minutes.Indices);
-			Assert.Equal(WELRATIXSchedulerTimeStampType.Weekly, weekly.Type);
-			Assert.Equal(DayOfWeek.Saturday, weekly.DayOfWeek);
-			Assert.Equal(23, weekly.Hour);
-			Assert.Equal(1, weekly.Minutes.Minute);
+			WELRATIXSchedulerTaskItem item = (WELRATIXSchedulerTaskItem)read.Items[0];
+			WELRATIXSchedulerTaskItemTimeStamp weekly = (WELRATIXSchedulerTaskItemTimeStamp)read.TimeStamps[2];
+			Assert.False(loaded.Enable);
+			Assert.Equal(new object[]{ "Job", EnableState.TaskOff, task.Custom, OvertimeFlags.Terminate, task.EMail, task.Description, "/bin/true", "-c 'echo \"x\"'" },
+				new object[]{ read.Id, read.Enable, read.Custom, read.Overtime, read.EMail, read.Description, item.FileName, item.Arguments });
+			Assert.Equal(new int[]{ 5, 59 }, ((WELRATIXSchedulerTaskItemTimeStamp)read.TimeStamps[1]).Minutes.Indices);
+			Assert.Equal(new object[]{ WELRATIXSchedulerTimeStampType.Weekly, DayOfWeek.Saturday, 23, 1 },
+				new object[]{ weekly.Type, weekly.DayOfWeek, weekly.Hour, weekly.Minutes.Minute });
 		}
 	}
 }

@@ -107,17 +107,11 @@ namespace tests
 			using (ScheduledTasks tasks = new ScheduledTasks())
 			{
 				TaskScheduler.Task windows_task = tasks.OpenTask("job");
-				Assert.Equal("root", windows_task.AccountName);
-				Assert.Equal("/bin/true", windows_task.ApplicationName);
-				Assert.Equal(3, windows_task.Triggers.Count);
+				Assert.Equal(new object[]{ "root", "/bin/true", 3 }, new object[]{ windows_task.AccountName, windows_task.ApplicationName, windows_task.Triggers.Count });
 				Assert.Equal(new int[]{ 9, 39 }, Assert.IsType<HourlyTrigger>(windows_task.Triggers[0]).Minutes);
 				DailyTrigger daily = Assert.IsType<DailyTrigger>(windows_task.Triggers[1]);
-				Assert.Equal(13, daily.Hour);
-				Assert.Equal(5, daily.Minute);
 				WeeklyTrigger weekly = Assert.IsType<WeeklyTrigger>(windows_task.Triggers[2]);
-				Assert.Equal(DayOfWeek.Sunday, weekly.Day);
-				Assert.Equal(22, weekly.Hour);
-				Assert.Equal(30, weekly.Minute);
+				Assert.Equal(new object[]{ 13, 5, DayOfWeek.Sunday, 22, 30 }, new object[]{ daily.Hour, daily.Minute, weekly.Day, weekly.Hour, weekly.Minute });
 			}
 		}
 
