@@ -39,8 +39,13 @@ namespace welratix.scheduler.device
 			}
 		}
 
+		// the file of that name; names compare without regard to case, as file names on Windows
 		static public string SchedulePath(string name)
 		{
+			foreach (string path in Directory.GetFiles(SchedulesPath))
+				if (String.Compare(Path.GetFileName(path), name, true) == 0)
+					return path;
+
 			return Path.Combine(SchedulesPath, name);
 		}
 
@@ -166,10 +171,10 @@ namespace welratix.scheduler.device
 			m_tasks.Remove(task);
 		}
 
-		// the file moves to the new name
+		// the file moves to the new name, which may differ from the old one in case alone
 		public void Rename(string newName)
 		{
-			File.Move(SchedulePath(m_name), SchedulePath(newName));
+			File.Move(SchedulePath(m_name), Path.Combine(SchedulesPath, newName));
 			m_name = newName;
 		}
 

@@ -117,7 +117,7 @@ namespace welratix.scheduler.device
 					switch (where)
 					{
 						case RunUtility.RunHourly:
-							stamp = WELRATIXSchedulerTaskItemTimeStamp.Hourly (rnd.Next (0, 59));
+							stamp = WELRATIXSchedulerTaskItemTimeStamp.Hourly (rnd.Next (0, 60));
 							break;
 						case RunUtility.RunHourlyNow:
 						{
@@ -129,7 +129,7 @@ namespace welratix.scheduler.device
 							break;
 						}
 						case RunUtility.RunDaily:
-							stamp = WELRATIXSchedulerTaskItemTimeStamp.Daily (rnd.Next (0, 23), rnd.Next (0, 59));
+							stamp = WELRATIXSchedulerTaskItemTimeStamp.Daily (rnd.Next (0, 24), rnd.Next (0, 60));
 							break;
 						case RunUtility.RunDailyNow:
 						{
@@ -141,7 +141,7 @@ namespace welratix.scheduler.device
 							break;
 						}
 						case RunUtility.RunWeekly:
-							stamp = WELRATIXSchedulerTaskItemTimeStamp.Weekly (rnd.Next (0, 7), rnd.Next (0, 23), rnd.Next (0, 59));
+							stamp = WELRATIXSchedulerTaskItemTimeStamp.Weekly (rnd.Next (0, 7), rnd.Next (0, 24), rnd.Next (0, 60));
 							break;
 						case RunUtility.RunOnceIn10Min:
 							// Firing at minutes 9, 19, ... 59 means the job runs within ten
@@ -272,15 +272,17 @@ namespace welratix.scheduler.device
 			if (String.Compare ("SYSTEM", name, true) == 0)
 				return true;
 
-			ManagementObjectSearcher  ms = new ManagementObjectSearcher("SELECT * FROM Win32_Account WHERE Name = '"+escapeWql(name)+"' AND LocalAccount = 'TRUE'");
-			ManagementObjectCollection moc = ms.Get();
-			IEnumerator me = moc.GetEnumerator();
-			if (me.MoveNext())
+			using (ManagementObjectSearcher  ms = new ManagementObjectSearcher("SELECT * FROM Win32_Account WHERE Name = '"+escapeWql(name)+"' AND LocalAccount = 'TRUE'"))
+			using (ManagementObjectCollection moc = ms.Get())
 			{
-				// Only local accounts whose SID type is 1 count. Other local accounts with the
-				// same name are treated as missing.
-				byte sidType = (byte)((ManagementObject)me.Current)["SIDType"];
-				return (1 == sidType);
+				IEnumerator me = moc.GetEnumerator();
+				if (me.MoveNext())
+				{
+					// Only local accounts whose SID type is 1 count. Other local accounts with the
+					// same name are treated as missing.
+					byte sidType = (byte)((ManagementObject)me.Current)["SIDType"];
+					return (1 == sidType);
+				}
 			}
 			return false;
 		}
@@ -341,8 +343,9 @@ namespace welratix.scheduler.device
 
 		public void RenameScheduler(string oldName, string newName)
 		{
-			// An existing schedule under the new name is removed first, so the rename replaces it.
-			if (Containts (newName))
+			// An existing schedule under the new name is removed first, so the rename replaces it,
+			// but only when the old one is there and is not that same schedule.
+			if (Containts (newName) && Containts (oldName) && String.Compare (oldName, newName, true) != 0)
 				RemoveScheduler(newName);
 
 			if (Containts (oldName))

@@ -8,7 +8,7 @@ using System.Text.RegularExpressions;
 
 namespace System.Management
 {
-	public class ManagementObjectSearcher
+	public class ManagementObjectSearcher : IDisposable
 	{
 		protected string m_query;
 
@@ -32,6 +32,11 @@ namespace System.Management
 			return new ManagementObjectCollection(accounts);
 		}
 
+		// nothing is held open for a query here
+		public void Dispose()
+		{
+		}
+
 		static void AddAccounts(ArrayList accounts, string path, string name, byte sidType)
 		{
 			foreach (string line in File.ReadAllLines(path))
@@ -48,7 +53,7 @@ namespace System.Management
 		}
 	}
 
-	public class ManagementObjectCollection : IEnumerable
+	public class ManagementObjectCollection : IEnumerable, IDisposable
 	{
 		protected ArrayList m_objects;
 
@@ -60,6 +65,10 @@ namespace System.Management
 		public IEnumerator GetEnumerator()
 		{
 			return m_objects.GetEnumerator();
+		}
+
+		public void Dispose()
+		{
 		}
 	}
 

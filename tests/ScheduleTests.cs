@@ -128,6 +128,12 @@ namespace tests
 			Assert.False(File.Exists(WELRATIXScheduler.SchedulePath("alice")));
 			Assert.True(collection["bob"].Containts("a"));
 			Assert.False(collection["bob"].Containts("b"));
+
+			// from a name that is not there, or to its own name in other case, nothing is lost
+			collection.RenameScheduler("nobody", "bob");
+			collection.RenameScheduler("BOB", "Bob");
+			Assert.Equal("Bob", Assert.Single(collection));
+			Assert.True(collection["bob"].Containts("a"));
 		}
 
 		[Fact]
