@@ -85,15 +85,13 @@ namespace welratix.scheduler.device {
             long    begin       = -1;
             long    prev        = -1;
             long    step        = -1;
-            long    prev_step   = -1;
+            long    next        = -1;
 
             int     i;
 
             for (i = 0; i < 64; ++i)
             {
-                long    nn = (long)(1) << i;
-
-                if (0 != ((long)nn & mask))
+                if (0 != ((1L << i) & mask))
                 {
                     begin = i;
                     break;
@@ -109,24 +107,22 @@ namespace welratix.scheduler.device {
 
             for (++i; i < 64; ++i)
             {
-                long    nn = (long)(1) << i;
-
-                if (0 != ((long)nn & mask))
+                if (0 != ((1L << i) & mask))
                 {
                     if (-1 != prev)
                     {
-                        prev_step = i;
+                        next = i;
 
                         // The spacing changed, so the run so far is emitted. A run of only two
                         // values is written as a single value and restarted from its second value.
-                        if (prev_step - prev != step)
+                        if (next - prev != step)
                         {
                             if (prev - begin == step)
                             {
                                 m_line += (begin + low).ToString() + ",";
                                 begin   = prev;
-                                prev    = prev_step;
-                                prev_step = -1;
+                                prev    = next;
+                                next      = -1;
                                 step      = prev - begin;
                             }
                             else
@@ -134,15 +130,15 @@ namespace welratix.scheduler.device {
                                 // A run of three or more evenly spaced values is written with the
                                 // step, and scanning restarts at the value that broke the spacing.
                                 m_line      += (begin + low).ToString() + "-" + (prev + low).ToString() + "/" + step.ToString() + ",";
-                                begin        = prev_step;
-                                prev_step    = -1;
+                                begin        = next;
+                                next         = -1;
                                 prev         = -1;
                                 step         = -1;
                             }
                         }
                         else
                         {
-                            prev = prev_step;
+                            prev = next;
                         }
                     }
                     else
