@@ -115,12 +115,12 @@ namespace welratix.scheduler.device
 		{
 			get
 			{
-				XmlStringMask m = new XmlStringMask( m_mask, 0, LastMinute ) ;
+				XmlStringMask m = new XmlStringMask( m_mask, FirstMinute, LastMinute ) ;
 				return m.String ;
 			}
 			set
 			{
-				XmlStringMask m = new XmlStringMask( value, 0, LastMinute ) ;
+				XmlStringMask m = new XmlStringMask( value, FirstMinute, LastMinute ) ;
 				m_mask = m.Mask ;
 			}
 		}
@@ -151,13 +151,13 @@ namespace welratix.scheduler.device
 		// return all indices
 		public static int[] All
 		{
-			get { return FillIndices( LastMinute, 0 ) ; }
+			get { return FillIndices( LastMinute, FirstMinute ) ; }
 		}
 
 		// return a string (used for debugging)
 		public override string ToString()
 		{
-			Stringer m = new Stringer( m_mask, 0, LastMinute ) ;
+			Stringer m = new Stringer( m_mask, FirstMinute, LastMinute ) ;
 			return m.ToString() ;
 		}
 
@@ -282,8 +282,8 @@ namespace welratix.scheduler.device
 		protected override long BitMask( int val )
 		{
 			// Subtraction binds tighter than the shift, so day 1 maps to bit 0. This agrees with
-			// Low = 1 in IndicesToMask and MaskToIndices.
-			return 1L << val - 1 ;
+			// Low in IndicesToMask and MaskToIndices.
+			return 1L << val - FirstDayOfMonth ;
 		}
 		
 		// return the low order bit for the particular class
