@@ -136,8 +136,8 @@ namespace welratix.scheduler.device
 							DateTime now = DateTime.Now;
 							// Hour and minute both come from the shifted time, so 23:55 becomes
 							// 00:05 rather than 23:05.
-							DateTime now1 = now.AddMinutes(10);
-							stamp = WELRATIXSchedulerTaskItemTimeStamp.Daily(now1.Hour, now1.Minute);
+							now = now.AddMinutes(10);
+							stamp = WELRATIXSchedulerTaskItemTimeStamp.Daily(now.Hour, now.Minute);
 							break;
 						}
 						case RunUtility.RunWeekly:
